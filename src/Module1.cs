@@ -149,14 +149,14 @@ internal partial class Module1
 
     internal static unsafe int GetSampleCount(global::scWaveFormat* wave)
     {
-        int result = *(int*)((byte*)wave + 48);
+        int result = *(int*)((byte*)wave + 44 + sizeof(sbyte*));
         return result;
     }
 
     internal static unsafe double GetLengthSeconds(global::scWaveFormat* wave)
     {
         double result;
-        double seconds = (double)(*(int*)((byte*)wave + 48)) / (double)(*(uint*)((byte*)wave + 24));
+        double seconds = (double)(*(int*)((byte*)wave + 44 + sizeof(sbyte*))) / (double)(*(uint*)((byte*)wave + 24));
         result = seconds;
         return result;
     }
@@ -173,9 +173,9 @@ internal partial class Module1
             channel = arg_channel;
         }
         int arg_offset_num = (int)(arg_start_sec * (double)(*(uint*)((byte*)wave + 24)) + 0.5);
-        int sampleNum = (int)(arg_length_sec * (double)(*(uint*)((byte*)wave + 24)) + 0.5);
+        int sampleNum = (int)(arg_length_sec * (double)(*(uint*)((byte*)wave + 24)) + 0.5) * *(ushort*)((byte*)wave + 22);
         int channelNum = *(ushort*)((byte*)wave + 22);
-        int frameNum = *(int*)((byte*)wave + 48);
+        int frameNum = *(int*)((byte*)wave + 44 + sizeof(sbyte*));
         if (frameNum < 0)
         {
             frameNum = 0;
@@ -263,7 +263,7 @@ internal partial class Module1
     internal static unsafe void FindMinMax8(sbyte* arg_wave_buf, int arg_smp_num, int arg_offset_num, int arg_channel_id, int arg_channel_num, int* arg_min, int* arg_max)
     {
         int i = arg_channel_id;
-        sbyte* ptr = arg_wave_buf + arg_offset_num * arg_channel_num;
+        byte* ptr = (byte*)arg_wave_buf + arg_offset_num * arg_channel_num;
         int max = ptr[arg_channel_id];
         int min = max;
         while (i < arg_smp_num)
@@ -278,8 +278,8 @@ internal partial class Module1
             }
             i += arg_channel_num;
         }
-        min *= 256;
-        max *= 256;
+        min = (min - 128) * 256;
+        max = (max - 128) * 256;
         *arg_min = min;
         *arg_max = max;
     }
