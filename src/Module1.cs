@@ -136,14 +136,14 @@ internal partial class Module1
 
     internal static unsafe global::scWaveFormat* InitWaveFormat(global::scWaveFormat* wave)
     {
-        jy(wave);
+        ConstructWaveFormat(wave);
         return wave;
     }
 
     internal static unsafe global::scWaveFormat* InitWaveFormat(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
-        jy(wave);
-        kb(wave, arg_wavefilename);
+        ConstructWaveFormat(wave);
+        ReadWaveFile(wave, arg_wavefilename);
         return wave;
     }
 
@@ -216,13 +216,13 @@ internal partial class Module1
 
     internal static unsafe int WriteFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
-        int result = kc(wave, arg_wavefilename);
+        int result = WriteWaveFile(wave, arg_wavefilename);
         return result;
     }
 
     internal static unsafe int ReadFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
-        int result = kb(wave, arg_wavefilename);
+        int result = ReadWaveFile(wave, arg_wavefilename);
         return result;
     }
 

@@ -1,11 +1,11 @@
 internal partial class Module1
 {
-    internal static unsafe void jy(global::scWaveFormat* wave)
+    internal static unsafe void ConstructWaveFormat(global::scWaveFormat* wave)
     {
         *wave = new global::scWaveFormat();
     }
 
-    internal static unsafe int kb(global::scWaveFormat* wave, sbyte* arg_wavefilename)
+    internal static unsafe int ReadWaveFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
         uint* chunk = stackalloc uint[2];
         int found = 0;
@@ -54,7 +54,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe int kc(global::scWaveFormat* wave, sbyte* arg_wavefilename)
+    internal static unsafe int WriteWaveFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
         global::scWaveFormat header = *wave;
         header.fmt_size = 16;
