@@ -47,7 +47,7 @@ internal partial class Module1
 
     internal static unsafe int GetChannelCount(global::scWaveFormat* wave)
     {
-        int result = *(ushort*)((byte*)wave + 22);
+        int result = wave->channels;
         return result;
     }
 
@@ -149,14 +149,14 @@ internal partial class Module1
 
     internal static unsafe int GetSampleCount(global::scWaveFormat* wave)
     {
-        int result = *(int*)((byte*)wave + 44 + sizeof(sbyte*));
+        int result = wave->frame_num;
         return result;
     }
 
     internal static unsafe double GetLengthSeconds(global::scWaveFormat* wave)
     {
         double result;
-        double seconds = (double)(*(int*)((byte*)wave + 44 + sizeof(sbyte*))) / (double)(*(uint*)((byte*)wave + 24));
+        double seconds = (double)wave->frame_num / wave->samples_per_sec;
         result = seconds;
         return result;
     }
@@ -164,7 +164,7 @@ internal partial class Module1
     internal static unsafe int GetVolumeRange(global::scWaveFormat* wave, double arg_start_sec, double arg_length_sec, int arg_channel, int* arg_vol_min, int* arg_vol_max)
     {
         int channel;
-        if (*(ushort*)((byte*)wave + 22) < 2)
+        if (wave->channels < 2)
         {
             channel = 0;
         }
@@ -172,10 +172,10 @@ internal partial class Module1
         {
             channel = arg_channel;
         }
-        int arg_offset_num = (int)(arg_start_sec * (double)(*(uint*)((byte*)wave + 24)) + 0.5);
-        int sampleNum = (int)(arg_length_sec * (double)(*(uint*)((byte*)wave + 24)) + 0.5) * *(ushort*)((byte*)wave + 22);
-        int channelNum = *(ushort*)((byte*)wave + 22);
-        int frameNum = *(int*)((byte*)wave + 44 + sizeof(sbyte*));
+        int arg_offset_num = (int)(arg_start_sec * wave->samples_per_sec + 0.5);
+        int sampleNum = (int)(arg_length_sec * wave->samples_per_sec + 0.5) * wave->channels;
+        int channelNum = wave->channels;
+        int frameNum = wave->frame_num;
         if (frameNum < 0)
         {
             frameNum = 0;
@@ -203,13 +203,13 @@ internal partial class Module1
             *arg_vol_max = 0;
             return 0;
         }
-        if (*(ushort*)((byte*)wave + 34) == 16)
+        if (wave->bits_per_sample == 16)
         {
-            FindMinMax16(*(sbyte**)((byte*)wave + 44), sampleNum, arg_offset_num, channel, *(ushort*)((byte*)wave + 22), arg_vol_min, arg_vol_max);
+            FindMinMax16(wave->data, sampleNum, arg_offset_num, channel, wave->channels, arg_vol_min, arg_vol_max);
         }
         else
         {
-            FindMinMax8(*(sbyte**)((byte*)wave + 44), sampleNum, arg_offset_num, channel, *(ushort*)((byte*)wave + 22), arg_vol_min, arg_vol_max);
+            FindMinMax8(wave->data, sampleNum, arg_offset_num, channel, wave->channels, arg_vol_min, arg_vol_max);
         }
         return 0;
     }

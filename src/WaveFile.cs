@@ -27,7 +27,7 @@ internal partial class Module1
                         // "fmt "
                         wave->fmt_id = chunk[0];
                         wave->fmt_size = 16;
-                        fread((byte*)wave + 20, 16, 1, fp);
+                        fread(&wave->format_tag, 16, 1, fp);
                         skip -= 16;
                         found |= 1;
                     }
