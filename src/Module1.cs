@@ -47,8 +47,7 @@ internal partial class Module1
 
     internal static unsafe int GetChannelCount(global::scWaveFormat* wave)
     {
-        int result = wave->channels;
-        return result;
+        return wave->channels;
     }
 
     internal static unsafe sbyte* ToAnsiString(string str)
@@ -82,8 +81,7 @@ internal partial class Module1
                 "\""
             })
         });
-        string result2 = result;
-        return result2;
+        return result;
     }
 
     internal static string BuildCommaArguments(string arg_input, string arg_output, double arg_start_sec, double arg_length_sec)
@@ -108,8 +106,7 @@ internal partial class Module1
             }),
             arg_length_sec
         });
-        string result2 = result;
-        return result2;
+        return result;
     }
 
     [STAThread]
@@ -149,16 +146,12 @@ internal partial class Module1
 
     internal static unsafe int GetSampleCount(global::scWaveFormat* wave)
     {
-        int result = wave->frame_num;
-        return result;
+        return wave->frame_num;
     }
 
     internal static unsafe double GetLengthSeconds(global::scWaveFormat* wave)
     {
-        double result;
-        double seconds = (double)wave->frame_num / wave->samples_per_sec;
-        result = seconds;
-        return result;
+        return (double)wave->frame_num / wave->samples_per_sec;
     }
 
     internal static unsafe int GetVolumeRange(global::scWaveFormat* wave, double arg_start_sec, double arg_length_sec, int arg_channel, int* arg_vol_min, int* arg_vol_max)
@@ -216,14 +209,12 @@ internal partial class Module1
 
     internal static unsafe int WriteFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
-        int result = WriteWaveFile(wave, arg_wavefilename);
-        return result;
+        return WriteWaveFile(wave, arg_wavefilename);
     }
 
     internal static unsafe int ReadFile(global::scWaveFormat* wave, sbyte* arg_wavefilename)
     {
-        int result = ReadWaveFile(wave, arg_wavefilename);
-        return result;
+        return ReadWaveFile(wave, arg_wavefilename);
     }
 
     internal static unsafe sbyte* NullAsString(global::_MY_NULL_CLASS_* self)
